@@ -94,7 +94,7 @@ namespace SilverlightSnoop {
                     Match nxtNS = Regex.Match(appXamlContent.Substring(valueStart), String.Format("{0}[a-zA-Z0-9]*", key));
                     if (nxtNS == null || nxtNS.Groups.Count == 0)
                         continue;
-                    string typeName = ns + "." + nxtNS.Value;
+                    string typeName = ns + "." + nxtNS.Value.Substring(key.Length);
                     foreach (System.Reflection.Assembly loadedAssembly in _Xap.LoadedAssemblies) {
                         Type foundType = loadedAssembly.GetType(typeName);
                         if (foundType != null) {

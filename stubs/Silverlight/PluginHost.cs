@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Text;
+using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
@@ -59,11 +60,12 @@ namespace System.Windows.Interop
 
         #region methods
         /// <summary>
-        /// Makes the entry point's Application and raises Startup.
+        /// Makes the entry point's Application and raises Startup, on this thread, the UI thread.
         /// </summary>
         public void Start()
         {
             Deployment.Current = _Deployment;
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Dispatcher));
             Assembly entry = Assembly.LoadFrom(Path.Combine(Folder, EntryPointAssembly + ".dll"));
             Application = (Application)Activator.CreateInstance(entry.GetType(EntryPointType));
             Guard(Application.RaiseStartup);

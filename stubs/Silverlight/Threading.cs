@@ -36,6 +36,24 @@ namespace System.Windows.Threading
         }
     }
 
+    /// <summary>
+    /// Posts to the dispatcher: the UI thread's context, so that BackgroundWorker reports there.
+    /// </summary>
+    public class DispatcherSynchronizationContext : SynchronizationContext
+    {
+        private readonly Dispatcher _Dispatcher;
+
+        public DispatcherSynchronizationContext(Dispatcher dispatcher)
+        {
+            _Dispatcher = dispatcher;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _Dispatcher.BeginInvoke(() => d(state));
+        }
+    }
+
     public class DispatcherTimer
     {
         /// <summary>

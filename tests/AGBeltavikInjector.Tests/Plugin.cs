@@ -22,6 +22,15 @@ namespace AGBeltavikInjector.Tests
         }
 
         /// <summary>
+        /// Runs the plug-in until done holds, five seconds at most.
+        /// </summary>
+        public static void RunUntil(this PluginHost host, Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+                host.Run(TimeSpan.FromMilliseconds(50));
+        }
+
+        /// <summary>
         /// The first element under root, root included, of type T that matches.
         /// </summary>
         public static T Find<T>(DependencyObject root, Func<T, bool> match) where T : DependencyObject
