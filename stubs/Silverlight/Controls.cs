@@ -109,21 +109,6 @@ namespace System.Windows.Controls
 
         public List<ColumnDefinition> ColumnDefinitions { get; private set; }
         public List<RowDefinition> RowDefinitions { get; private set; }
-
-        public static void SetRow(UIElement element, int value)
-        {
-            element.SetValue(RowProperty, value);
-        }
-
-        public static void SetRowSpan(UIElement element, int value)
-        {
-            element.SetValue(RowSpanProperty, value);
-        }
-
-        public static void SetColumn(UIElement element, int value)
-        {
-            element.SetValue(ColumnProperty, value);
-        }
     }
 
     public class TextBlock : FrameworkElement
@@ -249,31 +234,6 @@ namespace System.Windows.Controls
     }
 
     /// <summary>
-    /// Items that regenerate the control's containers when they change.
-    /// </summary>
-    public class ItemCollection : Collection<object>
-    {
-        private readonly ItemsControl _Owner;
-
-        internal ItemCollection(ItemsControl owner)
-        {
-            _Owner = owner;
-        }
-
-        protected override void InsertItem(int index, object item)
-        {
-            base.InsertItem(index, item);
-            _Owner.Generate();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            base.RemoveItem(index);
-            _Owner.Generate();
-        }
-    }
-
-    /// <summary>
     /// Shows a container for each item of ItemsSource, or of Items when that is not set.
     /// </summary>
     [ContentProperty("Items")]
@@ -284,11 +244,12 @@ namespace System.Windows.Controls
 
         public ItemsControl()
         {
-            Items = new ItemCollection(this);
+            Items = new ObservableCollection<object>();
+            Items.CollectionChanged += (sender, e) => Generate();
         }
 
         #region properties
-        public ItemCollection Items { get; private set; }
+        public ObservableCollection<object> Items { get; private set; }
         public DataTemplate ItemTemplate { get; set; }
 
         public IEnumerable ItemsSource
@@ -303,7 +264,7 @@ namespace System.Windows.Controls
         #endregion
 
         #region methods
-        internal void Generate()
+        private void Generate()
         {
             foreach (FrameworkElement container in _Containers)
                 Swap(container, null);

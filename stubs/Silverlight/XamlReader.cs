@@ -120,7 +120,7 @@ namespace System.Windows.Markup
         }
 
         /// <summary>
-        /// An attribute: an attached property (Owner.Property), an event bound to the root's
+        /// An attribute: an attached property (Owner.Property, set through Owner.PropertyProperty), an event bound to the root's
         /// method, a {Binding}, or a property value converted from its text.
         /// </summary>
         private static void SetMember(object target, object root, XElement element, XName name, string value, List<Action> bindings)
@@ -130,8 +130,8 @@ namespace System.Windows.Markup
             if (dot >= 0)
             {
                 XNamespace ns = name.Namespace == XNamespace.None ? element.GetDefaultNamespace() : name.Namespace;
-                MethodInfo setter = ResolveType(ns + name.LocalName.Substring(0, dot)).GetMethod("Set" + name.LocalName.Substring(dot + 1));
-                setter.Invoke(null, new[] { target, Convert(value, setter.GetParameters()[1].ParameterType) });
+                DependencyProperty attached = (DependencyProperty)ResolveType(ns + name.LocalName.Substring(0, dot)).GetField(name.LocalName.Substring(dot + 1) + "Property").GetValue(null);
+                ((DependencyObject)target).SetValue(attached, Convert(value, attached.PropertyType));
                 return;
             }
             EventInfo handler = type.GetEvent(name.LocalName);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
 using SilverlightSnoop;
 using Xunit;
 
@@ -13,56 +12,20 @@ namespace AGBeltavikInjector.Tests
     /// <summary>
     /// The left tree, the Create button and the tabs it adds.
     /// </summary>
-    public class CreateTests
+    public class CreateTests : PluginTests
     {
-        private readonly PluginHost _Host = Plugin.Start();
-
-        private MainPage Page
-        {
-            get { return (MainPage)_Host.Application.RootVisual; }
-        }
-
-        private Button Create
-        {
-            get { return (Button)Page.FindName("btnCreate"); }
-        }
-
-        private TabControl Tabs
-        {
-            get { return (TabControl)Page.FindName("tabCurrentXAPs"); }
-        }
-
-        /// <summary>
-        /// Selects the tree node whose item has that name, as a user's click does.
-        /// </summary>
-        private void Select(string name)
-        {
-            Plugin.Find<TreeViewItem>(Page, i => name == (string)i.DataContext.GetType().GetProperty("Name").GetValue(i.DataContext)).IsSelected = true;
-            _Host.Run(TimeSpan.FromMilliseconds(100));
-        }
-
-        /// <summary>
-        /// Clicks Create and runs until a tab or a message is added and the command is free.
-        /// </summary>
-        private void ClickCreate()
-        {
-            int shown = Tabs.Items.Count + _Host.Messages.Count;
-            _Host.Click(Create);
-            _Host.RunUntil(() => Tabs.Items.Count + _Host.Messages.Count > shown && Create.IsEnabled);
-        }
-
         [Fact]
         public void TheTreeListsTheApplicationItsAssembliesAndTheirTypes()
         {
-            List<string> shown = _Host.Screen().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("TextBlock")).ToList();
-
-            Assert.Equal("TextBlock \"Current Application\"", shown[0]);
+            string[] screen = _Host.Screen().Split('\n');
+            Func<string, int> depth = text => screen.Single(l => l.EndsWith("TextBlock \"" + text + "\"")).IndexOf('T');
             Xap xap = SilverlightXapLoader.LoadXAP(null, null);
-            foreach (XapAssembly assembly in xap.Assemblies)
-                Assert.Contains("TextBlock \"" + assembly.Name + "\"", shown);
+
             Assert.Equal(new[] { "AGBeltavikInjector", "Silverlight", "AGBeltavikInjector.Tests" }, xap.Assemblies.Select(a => a.Assembly.GetName().Name));
+            foreach (XapAssembly assembly in xap.Assemblies)
+                Assert.Equal(depth("Current Application") + 2, depth(assembly.Name));
             foreach (string type in new[] { "AGBeltavikInjector.AppHost", "AGBeltavikInjector.CrashPage", "SilverlightSnoop.MainPage", "VisualTreeInspector.Inspector" })
-                Assert.Contains("TextBlock \"" + type + "\"", shown);
+                Assert.Equal(depth("Current Application") + 4, depth(type));
         }
 
         [Fact]
@@ -136,7 +99,7 @@ namespace AGBeltavikInjector.Tests
             command.Execute(null);
             Assert.False(command.CanExecute(null));
             release.Set();
-            _Host.RunUntil(() => command.CanExecute(null));
+            RunUntil(() => command.CanExecute(null));
             Assert.True(command.CanExecute(null));
         }
     }

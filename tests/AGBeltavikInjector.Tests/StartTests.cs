@@ -1,26 +1,35 @@
 using System;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
-using SilverlightSnoop;
 using Xunit;
 
 namespace AGBeltavikInjector.Tests
 {
-    public class StartTests
+    public class StartTests : PluginTests
     {
         [Fact]
         public void StartupShowsTheMainPage()
         {
-            PluginHost host = Plugin.Start();
-            host.Run(TimeSpan.FromMilliseconds(100));
+            _Host.Run(TimeSpan.FromMilliseconds(100));
 
-            MainPage page = Assert.IsType<MainPage>(host.Application.RootVisual);
-            Assert.Equal("Create", Assert.IsType<Button>(page.FindName("btnCreate")).Content);
-            Assert.IsType<TreeView>(page.FindName("treSnoopView"));
-            Assert.IsType<TabControl>(page.FindName("tabCurrentXAPs"));
-            Assert.IsType<VisualTreeInspector.Inspector>(page.FindName("inspectorGadget"));
-            Assert.Contains("Button btnCreate \"Create\"", host.Screen());
+            Assert.Equal("Create", Create.Content);
+            Assert.IsType<TreeView>(Page.FindName("treSnoopView"));
+            Assert.NotNull(Tabs);
+            Assert.IsType<VisualTreeInspector.Inspector>(Page.FindName("inspectorGadget"));
+            Assert.Contains("Button btnCreate \"Create\"", _Host.Screen());
+        }
+
+        [Fact]
+        public void AnErrorOnTheUIThreadShowsTheCrashPageAndTheRunGoesOn()
+        {
+            bool ranAfter = false;
+
+            _Host.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("broken"); });
+            _Host.Dispatcher.BeginInvoke(() => ranAfter = true);
+            _Host.Run(TimeSpan.FromMilliseconds(100));
+
+            CrashPage crash = Assert.IsType<CrashPage>(_Host.Application.RootVisual);
+            Assert.Equal("broken", ((TextBlock)crash.FindName("txtError")).Text);
+            Assert.True(ranAfter);
         }
     }
 }
