@@ -140,14 +140,16 @@ namespace System.Windows
                 child.RaiseLoaded();
         }
 
+        /// <summary>
+        /// Raises Loaded, once, on this element and those below it.
+        /// </summary>
         internal void RaiseLoaded()
         {
-            if (!_IsLoaded)
-            {
-                _IsLoaded = true;
-                if (Loaded != null)
-                    Loaded(this, new RoutedEventArgs());
-            }
+            if (_IsLoaded)
+                return;
+            _IsLoaded = true;
+            if (Loaded != null)
+                Loaded(this, new RoutedEventArgs());
             foreach (FrameworkElement child in VisualChildren().ToList())
                 child.RaiseLoaded();
         }
