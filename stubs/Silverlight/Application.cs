@@ -64,14 +64,9 @@ namespace System.Windows
             }
             string assemblyName = path.Substring(0, component).TrimStart('/');
             string resource = path.Substring(component + ";component/".Length);
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                if (!string.Equals(assembly.GetName().Name, assemblyName, StringComparison.OrdinalIgnoreCase))
-                    continue;
-                string found = assembly.GetManifestResourceNames().FirstOrDefault(n => string.Equals(n, resource, StringComparison.OrdinalIgnoreCase));
-                return found == null ? null : new StreamResourceInfo(assembly.GetManifestResourceStream(found));
-            }
-            return null;
+            Assembly assembly = AssemblyPart.Loaded(assemblyName);
+            string found = assembly == null ? null : assembly.GetManifestResourceNames().FirstOrDefault(n => string.Equals(n, resource, StringComparison.OrdinalIgnoreCase));
+            return found == null ? null : new StreamResourceInfo(assembly.GetManifestResourceStream(found));
         }
 
         /// <summary>
@@ -155,12 +150,15 @@ namespace System.Windows
                 MetadataReader metadata = reader.GetMetadataReader();
                 name = metadata.GetString(metadata.GetAssemblyDefinition().Name);
             }
-            foreach (Assembly loaded in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                if (loaded.GetName().Name == name)
-                    return loaded;
-            }
-            return Assembly.Load(bytes.ToArray());
+            return Loaded(name) ?? Assembly.Load(bytes.ToArray());
+        }
+
+        /// <summary>
+        /// The loaded assembly of that short name, matched without case, or null.
+        /// </summary>
+        internal static Assembly Loaded(string name)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => string.Equals(a.GetName().Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 

@@ -187,11 +187,8 @@ namespace System.Windows.Markup
             if (name.NamespaceName.StartsWith("clr-namespace:"))
             {
                 string[] parts = name.NamespaceName.Substring("clr-namespace:".Length).Split(new[] { ";assembly=" }, StringSplitOptions.None);
-                foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    if (type == null && (parts.Length == 1 || assembly.GetName().Name == parts[1].Split(',')[0].Trim()))
-                        type = assembly.GetType(parts[0] + "." + name.LocalName);
-                }
+                IEnumerable<Assembly> assemblies = parts.Length == 1 ? AppDomain.CurrentDomain.GetAssemblies() : new[] { AssemblyPart.Loaded(parts[1].Split(',')[0].Trim()) };
+                type = assemblies.Where(a => a != null).Select(a => a.GetType(parts[0] + "." + name.LocalName)).FirstOrDefault(t => t != null);
             }
             else
                 PresentationTypes.TryGetValue(name.LocalName, out type);
