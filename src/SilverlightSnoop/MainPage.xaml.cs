@@ -29,9 +29,9 @@ namespace SilverlightSnoop
             close.Tag = tab;
 
             TextBlock label = new TextBlock();
-            // The label shows the runtime type of the object passed in, which is the hosting
-            // control and not the type the user picked.
-            label.Text = e.GetType().ToString();
+            // The object passed in is the hosting control, so the label shows the type picked in
+            // the tree, which the Create button was given.
+            label.Text = (treSnoopView.SelectedItem as XapAssemblyType).Name;
             label.HorizontalAlignment = HorizontalAlignment.Left;
             label.VerticalAlignment = VerticalAlignment.Top;
 

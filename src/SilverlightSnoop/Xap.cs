@@ -86,6 +86,7 @@ namespace SilverlightSnoop
                     continue;
                 }
                 Assembly asm = new AssemblyPart().Load(asmStream.Stream);
+                asmStream.Stream.Close();
                 if (asm == null)
                 {
                     continue;

@@ -23,12 +23,10 @@ namespace VisualTreeInspector
         /// <returns></returns>
         public static Point GetPositionAbsolute(FrameworkElement visual)
         {
-            // The cast assumes the transform to the root visual comes back as a MatrixTransform;
-            // any other kind of transform gives null here and the next line throws.
-            MatrixTransform localTransform = visual.TransformToVisual(Application.Current.RootVisual) as MatrixTransform;
+            GeneralTransform localTransform = visual.TransformToVisual(Application.Current.RootVisual);
             // Transforming the origin gives the element's top-left corner in root coordinates; for
             // example, an element offset by 10 and 20 returns (10, 20).
-            Point absPosition = localTransform.Matrix.Transform(Zero);
+            Point absPosition = localTransform.Transform(Zero);
             return absPosition;
         }
         /// <summary>

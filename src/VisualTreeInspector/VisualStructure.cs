@@ -158,7 +158,12 @@ namespace VisualTreeInspector {
         public Property(PropertyInfo property, object orig) {
             Name = property.Name;
             Type = property.PropertyType;
-            Value = property.GetValue(orig, null);
+            // An indexer, a write-only property or a getter that throws leaves the value null, so
+            // the element still gets its node.
+            try {
+                Value = property.GetValue(orig, null);
+            } catch (Exception) {
+            }
             _prop=property;
             _orig=orig;
         }

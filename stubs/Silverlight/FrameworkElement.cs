@@ -16,7 +16,7 @@ namespace System.Windows
         /// <summary>
         /// Offsets by the margins of this element and its parents up to visual.
         /// </summary>
-        public MatrixTransform TransformToVisual(UIElement visual)
+        public GeneralTransform TransformToVisual(UIElement visual)
         {
             Matrix offset = new Matrix();
             for (FrameworkElement element = this as FrameworkElement; element != null && element != visual; element = element.Parent as FrameworkElement)

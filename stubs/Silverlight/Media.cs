@@ -59,9 +59,19 @@ namespace System.Windows.Media
         }
     }
 
-    public class MatrixTransform
+    public abstract class GeneralTransform
+    {
+        public abstract Point Transform(Point point);
+    }
+
+    public class MatrixTransform : GeneralTransform
     {
         public Matrix Matrix { get; set; }
+
+        public override Point Transform(Point point)
+        {
+            return Matrix.Transform(point);
+        }
     }
 }
 

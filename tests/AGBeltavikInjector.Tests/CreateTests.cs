@@ -40,7 +40,7 @@ namespace AGBeltavikInjector.Tests
 
             TabItem[] tabs = Tabs.Items.Cast<TabItem>().ToArray();
             Assert.Equal(2, tabs.Length);
-            Assert.Equal("AGBeltavikInjector.AppHost", ((TextBlock)((StackPanel)tabs[0].Header).Children[0]).Text);
+            Assert.Equal("AGBeltavikInjector.CrashPage", ((TextBlock)((StackPanel)tabs[0].Header).Children[0]).Text);
             Assert.IsType<CrashPage>(Assert.IsType<AppHost>(tabs[0].Content).Content);
             Assert.IsType<MainPage>(Assert.IsType<AppHost>(tabs[1].Content).Content);
             Select("Current Application");

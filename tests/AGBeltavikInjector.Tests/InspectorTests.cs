@@ -42,9 +42,10 @@ namespace AGBeltavikInjector.Tests
 
             _Host.Run(TimeSpan.FromSeconds(1.2));
             Assert.Same(first, Shown);
-                        Tabs.Items.Add(new TabItem());
+            Tabs.Items.Add(new TabItem { Content = new Sample() });
             RunUntil(() => Shown != first);
             Assert.Equal(1, Shown[0].Children[2].TotalItems);
+            Assert.Equal(typeof(Sample).FullName, Shown[0].Children[2].Children[0].Children[0].Type);
 
             first = Shown;
             _Host.Click(Find<Button>(Inspector, b => "Refresh".Equals(b.Content)));

@@ -12,6 +12,10 @@ namespace AGBeltavikInjector.Tests
 
     public class Sample : FrameworkElement
     {
+        public string this[int index]
+        {
+            get { return null; }
+        }
     }
 
     public class Throwing : FrameworkElement
