@@ -120,8 +120,9 @@ namespace System.Windows.Markup
         }
 
         /// <summary>
-        /// An attribute: an attached property (Owner.Property, set through Owner.PropertyProperty), an event bound to the root's
-        /// method, a {Binding}, or a property value converted from its text.
+        /// An attribute: an attached property (Owner.Property, set through Owner.PropertyProperty),
+        /// an event bound to the root's method, a {Binding}, or a property value converted from its
+        /// text.
         /// </summary>
         private static void SetMember(object target, object root, XElement element, XName name, string value, List<Action> bindings)
         {

@@ -63,9 +63,10 @@ namespace AGBeltavikInjector.Tests
             Select("AGBeltavikInjector.AppHost");
             ClickCreate();
             Button close = Find<Button>(Page, b => b.Width == 8);
-            RunUntil(() => Find<TreeViewItem>(Tree, i => ((VisualStructure)i.DataContext).HashCode == close.GetHashCode()) != null);
+            Func<TreeViewItem> node = () => Find<TreeViewItem>(Tree, i => ((VisualStructure)i.DataContext).HashCode == close.GetHashCode());
+            RunUntil(() => node() != null);
 
-            Find<TreeViewItem>(Tree, i => ((VisualStructure)i.DataContext).HashCode == close.GetHashCode()).IsSelected = true;
+            node().IsSelected = true;
 
             VisualStructure selected = Assert.IsType<VisualStructure>(Inspector.SelectedItem);
             Assert.Equal(8.0, selected.Properties.Single(p => p.Name == "Width").Value);
