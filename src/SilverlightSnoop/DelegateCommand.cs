@@ -21,7 +21,7 @@ namespace SilverlightSnoop
             _Execute = execute;
         }
         #endregion
-        #region tars
+        #region worker
         private BackgroundWorker _Runner;
         #endregion
         #region handlers

@@ -29,8 +29,8 @@ namespace SilverlightSnoop {
             }
         }
 
-        public XapAssembly(System.Reflection.Assembly assembly, Xap xapAssembly) {
-            _Xap = xapAssembly;
+        public XapAssembly(System.Reflection.Assembly assembly, Xap xap) {
+            _Xap = xap;
             _Types = new List<XapAssemblyType>();
             Assembly = assembly;
             // Types deriving from Application are recorded as bootStrapApp; if several do, the
