@@ -42,7 +42,6 @@ namespace SilverlightSnoop
         /// <returns></returns>
         public UIElement GetNewTypeInstance()
         {
-            List<string> merged = new List<string>();
             AGBeltavikInjector.AppHost apps = new AGBeltavikInjector.AppHost();
 
             // The app-level dictionaries are merged into the current application before the

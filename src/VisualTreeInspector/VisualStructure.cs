@@ -82,7 +82,7 @@ namespace VisualTreeInspector {
             foreach (PropertyInfo prop in elem.GetType().GetProperties()) {
                 Properties.Add(new Property(prop, elem));
             }
-            _Type = elem.GetType().FullName.ToString();
+            _Type = elem.GetType().FullName;
             _HashCode = elem.GetHashCode();
             // Any exception stops the build, leaving whatever children and item count were already
             // gathered.
